@@ -302,6 +302,11 @@ namespace Effect_Architect
 
             if (m_effect != null)
             {
+                // The technique chosen by name is drawn; a null or unknown name keeps the current one.
+                string techniqueName = ActiveTechniqueName;
+                if (techniqueName != null && m_effect.Techniques[techniqueName] != null)
+                    m_effect.CurrentTechnique = m_effect.Techniques[techniqueName];
+
                 // Source-annotated inputs are filled before the user callback, so UpdateEffect can
                 // overwrite them.
                 OnUpdateEffect(gameTime);
@@ -452,9 +457,7 @@ namespace Effect_Architect
                                 if (strSource[0].Length > 7)
                                     int.TryParse(strSource[0].Substring(7, strSource[0].Length - 7), out textureSlotNum);
 
-                                // There is no lower bound check, so a negative suffix such as
-                                // "Texture-1" passes this test.
-                                if (textureSlotNum < m_psSamplerStates.Length)
+                                if (textureSlotNum >= 0 && textureSlotNum < m_psSamplerStates.Length)
                                 {
                                     if (m_textures[textureSlotNum] != null)
                                     {

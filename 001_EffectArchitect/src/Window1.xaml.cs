@@ -182,9 +182,8 @@ namespace Effect_Architect
         }
 
         /// <summary>
-        /// Rebuilds the sampler register list as "register(ps, s0)" to "register(ps, sN-1)". It
-        /// reloads the state controls only for the row that matches SelectedIndex, and that index
-        /// is -1 right after Clear.
+        /// Rebuilds the sampler register list as "register(ps, s0)" to "register(ps, sN-1)", then
+        /// selects register 0, which loads its state into the controls.
         /// </summary>
         private void UpdateRenderStates()
         {
@@ -213,6 +212,8 @@ namespace Effect_Architect
                     cbMipFilter.SelectedIndex = (int)block.MipFilter - (block.MipFilter > TextureFilter.Anisotropic ? 2 : 0);
                 }
             }
+
+            cbSamplerIndex.SelectedIndex = 0;
         }
 
         protected override void OnClosed(EventArgs e)
@@ -369,7 +370,7 @@ namespace Effect_Architect
 
             float valueFloat;
             if ((typeLowerTrim == "float" || typeLowerTrim == "half") 
-                && (float.TryParse(value.Value, out valueFloat) || float.TryParse(value.Value + "f", out valueFloat)))
+                && (float.TryParse(value.Value, out valueFloat) || float.TryParse(value.Value.TrimEnd('f', 'F'), out valueFloat)))
             {
                 // With floatTweakRange 0.25, the value 1.0 gives a range of 0.875 to 1.125. Ticks
                 // are spaced 0.025 apart but are not snapped to.
