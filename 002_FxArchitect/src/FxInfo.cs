@@ -323,9 +323,7 @@ namespace FxArchitect
                 cbMagFilter.SelectedIndex = (int)ssb.MagFilter - ((int)ssb.MagFilter > 3 ? 2 : 0);
                 cbMinFilter.SelectedIndex = (int)ssb.MinFilter - ((int)ssb.MinFilter > 3 ? 2 : 0);
                 cbMipFilter.SelectedIndex = (int)ssb.MipFilter - ((int)ssb.MipFilter > 3 ? 2 : 0);
-                // The texture label is always taken from register 0, whichever sampler is
-                // selected.
-                Texture2D t = graphicsManager.GetTexturePS(0);
+                Texture2D t = graphicsManager.GetTexturePS(cbSamplerIndex.SelectedIndex);
                 btnTexture.Content = t != null ? t.Name : "None";
             };
             // No sampler is selected yet while the items are filled, so SelectedIndex stays -1 and
@@ -447,6 +445,7 @@ namespace FxArchitect
             // hlslIncludePath keeps the path exactly as written in the #include directive.
             // SaveFiles and RemoveInclude match against it.
             fxInclude.hlslIncludePath = hlslIncludePath;
+            fxInclude.Editor.TextChanged += fxInclude_TextChanged;
             fxIncludes.Add(fxInclude);
 
             ContextMenu incContextMenu = new ContextMenu();
@@ -559,8 +558,8 @@ namespace FxArchitect
         private FxInfo FindMostLikelyMatch(ManagedContent activeDocument, int line, int col, string quote)
         {
             FxInfo owner = null;
-            // Only the upper bound is checked. A line of -1 or 0 still reaches GetOffset.
-            if (line <= textEditor.Document.LineCount)
+            // A line outside the document, such as -1 for no position, is not searched here.
+            if (line >= 1 && line <= textEditor.Document.LineCount)
             {
                 int offset = textEditor.Document.GetOffset(line, Math.Max(col, 0));
                 string text = textEditor.Document.GetText(offset, quote.Length);
@@ -776,6 +775,7 @@ namespace FxArchitect
             string doc = textEditor.Document.Text;
 
             int lineNum = 0;
+            bool found = false;
             using (StringReader r = new StringReader(doc))
             {
                 string lineStr;
@@ -798,6 +798,7 @@ namespace FxArchitect
                                 if (string.Equals(includeFilename, (includeItem.Tag as FxInfo).hlslIncludePath, StringComparison.InvariantCultureIgnoreCase))
                                 {
                                     //we found the reference + file
+                                    found = true;
                                     break;
                                 }
                             }
@@ -806,10 +807,12 @@ namespace FxArchitect
                 }
             }
 
-            // If nothing matched, lineNum is the last line, so the last line of the document is
-            // deleted.
-            DocumentLine line = textEditor.Document.GetLineByNumber(lineNum);
-            textEditor.Document.Remove(line);
+            // Only a matching #include line is deleted.
+            if (found)
+            {
+                DocumentLine line = textEditor.Document.GetLineByNumber(lineNum);
+                textEditor.Document.Remove(line);
+            }
             treeViewIncludes.Items.Remove(includeItem);
         }
 
@@ -868,6 +871,12 @@ namespace FxArchitect
                 }));
         }
 
+        void fxInclude_TextChanged(object sender, EventArgs e)
+        {
+            byte[] b = CompileEffect(true);
+            if (b != null) graphicsManager.EffectCode = b;
+        }
+
         void ctxIncludeAddNew_Click(object sender, RoutedEventArgs e)
         {
             // The name Include{n}.fxh is based on the include count, so it can repeat after an
@@ -876,11 +885,7 @@ namespace FxArchitect
             fxInclude.hlslIncludePath = Path.GetFileName(fxInclude.sourceFilename);
             // Editing a new include recompiles the parent, because the include has no compiler of
             // its own.
-            fxInclude.Editor.TextChanged += delegate(object csender, EventArgs ce)   // NOTE (***)
-            {
-                byte[] b = CompileEffect(true);
-                if (b != null) graphicsManager.EffectCode = b;
-            };
+            fxInclude.Editor.TextChanged += fxInclude_TextChanged;   // NOTE (***)
             fxIncludes.Add(fxInclude);
 
             ContextMenu incContextMenu = new ContextMenu();
@@ -921,6 +926,7 @@ namespace FxArchitect
             {
                 FxInfo fxInclude = new FxInfo(graphicsManager.Game, d.FileName, this);
                 fxInclude.hlslIncludePath = Path.GetFileName(fxInclude.sourceFilename);
+                fxInclude.Editor.TextChanged += fxInclude_TextChanged;
                 fxIncludes.Add(fxInclude);
 
                 ContextMenu incContextMenu = new ContextMenu();
@@ -996,8 +1002,7 @@ namespace FxArchitect
 
         void ctxClose_Click(object sender, RoutedEventArgs e)
         {
-            // Choosing Yes only saves and raises Closing; the document stays open. Cancel does
-            // nothing.
+            // Choosing Yes saves and closes, No closes without saving. Cancel does nothing.
             if (hasChangedSinceLastSave)
             {
                 MessageBoxResult r = MessageBox.Show("Would you like to save pending changes to file?", "Warning", MessageBoxButton.YesNoCancel);
@@ -1005,6 +1010,7 @@ namespace FxArchitect
                 {
                     Closing(this);
                     SaveFiles(sourceFilename, false);
+                    Close();
                 }
                 else if (r == MessageBoxResult.No)
                 {

@@ -36,7 +36,8 @@ namespace FxArchitect
         public static List<Match> FindVariables(string shaderCode)
         {
             var fa = new List<Match>();
-
+            foreach (Match m in rxVariable.Matches(shaderCode))
+                fa.Add(m);
             return fa;
         }
     }

@@ -279,6 +279,11 @@ namespace FxArchitect.Xna_3_1
 
             if (m_effect != null)
             {
+                // The technique chosen by name is drawn; a null or unknown name keeps the current one.
+                string techniqueName = ActiveTechniqueName;
+                if (techniqueName != null && m_effect.Techniques[techniqueName] != null)
+                    m_effect.CurrentTechnique = m_effect.Techniques[techniqueName];
+
                 // Annotated parameters are refreshed every frame before the passes run.
                 OnUpdateEffect(gameTime);
 

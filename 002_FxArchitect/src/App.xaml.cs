@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace FxArchitect
+{
+    public partial class App : Application
+    {
+    }
+}
