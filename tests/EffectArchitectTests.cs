@@ -8,6 +8,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Effect_Architect;
 using ICSharpCode.AvalonEdit.Document;
+using ICSharpCode.AvalonEdit.Folding;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SharpDX.Direct3D9;
@@ -125,9 +126,17 @@ technique Second { pass P0 { PixelShader = compile ps_2_0 Shade(); } }
         [Fact]
         public void FoldingCoversMultiLineBlocksAndCommentRunsInStartOrder()
         {
+            AssertFoldings(new Effect_Architect.HLSLFoldingStrategy());
+        }
+
+        /// <summary>
+        /// A comment run and two nested multi-line blocks fold, outer first; a one-line {} does not.
+        /// </summary>
+        internal static void AssertFoldings(AbstractFoldingStrategy strategy)
+        {
             string text = "// a\n// b\ntechnique T\n{\n    pass P\n    {\n    }\n}\nvoid Empty() {}\n";
             int firstErrorOffset;
-            var foldings = new Effect_Architect.HLSLFoldingStrategy().CreateNewFoldings(new TextDocument { Text = text }, out firstErrorOffset);
+            var foldings = strategy.CreateNewFoldings(new TextDocument { Text = text }, out firstErrorOffset);
 
             Assert.Equal(-1, firstErrorOffset);
             Assert.Equal(new[] { Tuple.Create(0, 10), Tuple.Create(23, 47), Tuple.Create(40, 45) },

@@ -6,7 +6,6 @@ using System.Text;
 using System.Windows.Forms;
 using FxArchitect;
 using FxArchitect.Xna_3_1;
-using ICSharpCode.AvalonEdit.Document;
 using Effect = Microsoft.Xna.Framework.Graphics.Effect;
 using SlimDX.D3DCompiler;
 using Xunit;
@@ -89,12 +88,7 @@ namespace Architect.Tests
         [Fact]
         public void FoldingUsesTheScopeGroupsResource()
         {
-            string text = "// a\n// b\ntechnique T\n{\n    pass P\n    {\n    }\n}\nvoid Empty() {}\n";
-            int firstErrorOffset;
-            var foldings = new FxArchitect.HLSLFoldingStrategy().CreateNewFoldings(new TextDocument { Text = text }, out firstErrorOffset);
-
-            Assert.Equal(new[] { Tuple.Create(0, 10), Tuple.Create(23, 47), Tuple.Create(40, 45) },
-                foldings.Select(f => Tuple.Create(f.StartOffset, f.EndOffset)));
+            EffectArchitectTests.AssertFoldings(new FxArchitect.HLSLFoldingStrategy());
         }
 
         [Fact]

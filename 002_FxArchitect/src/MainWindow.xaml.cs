@@ -94,17 +94,19 @@ namespace FxArchitect
 
         private void Save_Click(object sender, RoutedEventArgs e)
         {
-            if (ActiveEffect != null)
-                ActiveEffect.SaveFiles();
+            FxInfo effect = ActiveEffect;
+            if (effect != null)
+                effect.SaveFiles();
         }
 
         private void SaveAs_Click(object sender, RoutedEventArgs e)
         {
+            FxInfo effect = ActiveEffect;
             SaveFileDialog d = new SaveFileDialog();
             d.DefaultExt = ".fx";
             d.Filter = "DirectX Effect|*.fx";
-            if (ActiveEffect != null && d.ShowDialog() == true)
-                ActiveEffect.SaveFiles(d.FileName);
+            if (effect != null && d.ShowDialog() == true)
+                effect.SaveFiles(d.FileName);
         }
     }
 }

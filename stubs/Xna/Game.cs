@@ -14,7 +14,6 @@ namespace Microsoft.Xna.Framework
     {
         private readonly Form form = new GameForm();
         private volatile bool exiting;
-        private bool initialized;
         internal GraphicsDeviceManager graphicsDeviceManager;
 
         public Game()
@@ -36,7 +35,7 @@ namespace Microsoft.Xna.Framework
             get { return graphicsDeviceManager != null ? graphicsDeviceManager.GraphicsDevice : null; }
         }
 
-        internal bool IsInitialized { get { return initialized; } }
+        internal bool IsInitialized { get; private set; }
 
         /// <summary>
         /// Creates the device, initializes the components, then runs Update and Draw on the calling
@@ -77,7 +76,7 @@ namespace Microsoft.Xna.Framework
 
         protected virtual void Initialize()
         {
-            initialized = true;
+            IsInitialized = true;
             foreach (GameComponent component in Components.ToArray())
                 component.Initialize();
         }
