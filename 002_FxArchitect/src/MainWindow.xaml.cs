@@ -25,6 +25,15 @@ namespace FxArchitect
                 Dispatcher.BeginInvoke((Action)OnDeviceReady);
         }
 
+        protected override void OnClosed(EventArgs e)
+        {
+            // The game loop runs on a foreground thread; stopping it lets the program end.
+            if (renderSurface.Game != null)
+                renderSurface.Game.Exit();
+
+            base.OnClosed(e);
+        }
+
         private void OnDeviceReady()
         {
             if (deviceReady)
