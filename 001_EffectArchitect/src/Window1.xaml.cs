@@ -350,6 +350,9 @@ namespace Effect_Architect
 
             tweakIndex = value.Index;
             tweakLength = value.Length;
+            // The previous declaration's match is dropped first, so setting the new range and
+            // value writes nothing back into the text.
+            tweakSlider.Tag = null;
 
             string typeLowerTrim = type.Value.ToLower().Trim();
             int valueInt;
@@ -551,7 +554,7 @@ namespace Effect_Architect
 
             textEditor = new TextEditor();
             textEditor.Foreground = Brushes.White;
-            textEditor.Background = new SolidColorBrush(new System.Windows.Media.Color() { R = 32, G = 32, B = 32 });
+            textEditor.Background = new SolidColorBrush(new System.Windows.Media.Color() { A = 255, R = 32, G = 32, B = 32 });
             textEditor.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
             textEditor.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
             textEditor.Text = defaultShader ?? string.Empty;
@@ -695,7 +698,8 @@ namespace Effect_Architect
             if (index >= 0 && index < errorsAndWarnings.Count)
             {
                 ErrorsAndWarningInfo error = errorsAndWarnings[index];
-                if (!string.IsNullOrEmpty(error.Line))
+                // Only the root text is shown, so an error from an included file selects nothing.
+                if (!string.IsNullOrEmpty(error.Line) && error.Site == "root")
                 {
                     // Line and column are the strings stored from the compiler's "line,column"
                     // text. GetOffset converts them to a document offset, and one character is
@@ -747,7 +751,7 @@ namespace Effect_Architect
                     selectIndex = i;
             }
 
-            graphicsManager.ActiveTechniqueName = techniques[selectIndex];
+            graphicsManager.ActiveTechniqueName = techniques.Length > 0 ? techniques[selectIndex] : null;
 
             // The effect arrives on the game thread, so the combo box is filled through the
             // dispatcher.
