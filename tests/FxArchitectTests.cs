@@ -24,7 +24,9 @@ namespace Architect.Tests
             // As FxInfo.CompileEffect compiles and copies out the code.
             string errors;
             ShaderBytecode bytecode = ShaderBytecode.Compile(Encoding.UTF8.GetString(FxArchitect.FxResources.DefaultShader)
-                + "technique Second { pass P0 { PixelShader = compile ps_2_0 PixelShaderFunction(); } }\n",
+                + "technique Second { pass P0 { PixelShader = compile ps_2_0 PixelShaderFunction(); } }\n"
+                // Sources with no such slot or part are left as they are.
+                + "int Unbound <string Source = \"Texture-1.Width\";>;\nfloat2 Pointer <string Source = \"Mouse\";>;\n",
                 "fx_2_0", ShaderFlags.Debug, EffectFlags.None, null, null, out errors);
             byte[] code = new byte[bytecode.Data.Length];
             bytecode.Data.Read(code, 0, code.Length);

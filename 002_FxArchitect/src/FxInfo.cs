@@ -143,9 +143,10 @@ namespace FxArchitect
                 }
             }
 
-            // Title is set after the text is loaded, which replaces any "*" that the load's
-            // TextChanged appended.
+            // Title and flag are reset after the text is loaded, which undoes the "*" and the
+            // modified mark that the load's TextChanged set.
             Title = Path.GetFileName(sourceFilename);
+            hasChangedSinceLastSave = false;
             Content = textEditor;
 
             ms_registery.Add(this);
@@ -526,10 +527,9 @@ namespace FxArchitect
             //Find quoted text, we can search for this to figure out what was the gibberish that the
             //compiler interpreted as a token
             int quoteStart = error.Description.IndexOf('\'');
-            if (quoteStart > -1)
+            if (quoteStart > -1 && error.Description.IndexOf('\'', quoteStart + 1) > -1)
             {
-                // Pre-incrementing skips the opening quote so that the substring excludes it. If
-                // there is no closing quote, quoteEnd is -1 and the length goes negative.
+                // Pre-incrementing skips the opening quote so that the substring excludes it.
                 int quoteEnd = error.Description.IndexOf('\'', ++quoteStart);
                 int quoteLen = quoteEnd - quoteStart;
                 string quote = error.Description.Substring(quoteStart, quoteLen);
@@ -562,7 +562,8 @@ namespace FxArchitect
             if (line >= 1 && line <= textEditor.Document.LineCount)
             {
                 int offset = textEditor.Document.GetOffset(line, Math.Max(col, 0));
-                string text = textEditor.Document.GetText(offset, quote.Length);
+                // A quote running past the document's end is no match.
+                string text = offset + quote.Length <= textEditor.Document.Text.Length ? textEditor.Document.GetText(offset, quote.Length) : null;
                 if (string.Equals(quote, text, StringComparison.InvariantCulture))
                 {
                     owner = this;
@@ -814,6 +815,7 @@ namespace FxArchitect
                 textEditor.Document.Remove(line);
             }
             treeViewIncludes.Items.Remove(includeItem);
+            fxIncludes.Remove(includeItem.Tag as FxInfo);
         }
 
 
@@ -861,7 +863,7 @@ namespace FxArchitect
                     techniqueIndex = i;
             }
 
-            graphicsManager.ActiveTechniqueName = techniques[techniqueIndex];
+            graphicsManager.ActiveTechniqueName = techniques.Length > 0 ? techniques[techniqueIndex] : null;
             Dispatcher.BeginInvoke((Action)(() =>
                 {
                     cbTechnique.Items.Clear();

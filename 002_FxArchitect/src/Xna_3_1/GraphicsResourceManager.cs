@@ -333,7 +333,7 @@ namespace FxArchitect.Xna_3_1
                     if (sourceEntryParts == null || sourceEntryParts.Length <= 0)
                         continue;
 
-                    if (sourceEntryParts[0].Equals("Mouse", StringComparison.CurrentCultureIgnoreCase))
+                    if (sourceEntryParts[0].Equals("Mouse", StringComparison.CurrentCultureIgnoreCase) && sourceEntryParts.Length >= 2)
                     {
                         MouseState mouse = Mouse.GetState();
                         // Position is normalized to the viewport and clamped to 0 to 1. For
@@ -428,7 +428,7 @@ namespace FxArchitect.Xna_3_1
                         if (sourceEntryParts[0].Length > 7)
                             int.TryParse(sourceEntryParts[0].Substring(7, sourceEntryParts[0].Length - 7), out i);
                         // A slot with no loaded texture leaves the parameter unchanged.
-                        if (i < m_psSamplerStates.Length && m_textures[i] != null)
+                        if (i >= 0 && i < m_psSamplerStates.Length && m_textures[i] != null)
                         {
                             if (sourceEntryParts[1].Equals("Size", StringComparison.CurrentCultureIgnoreCase))
                                 parameter.SetValue(new Vector2(m_textures[i].Width, m_textures[i].Height));
