@@ -14,7 +14,6 @@ namespace ICSharpCode.AvalonEdit.Document
     {
         int Offset { get; }
         int Length { get; }
-        int EndOffset { get; }
     }
 
     public struct TextLocation
@@ -34,14 +33,12 @@ namespace ICSharpCode.AvalonEdit.Document
     /// </summary>
     public class DocumentLine : ISegment
     {
-        internal DocumentLine(int lineNumber, int offset, int length)
+        internal DocumentLine(int offset, int length)
         {
-            LineNumber = lineNumber;
             Offset = offset;
             Length = length;
         }
 
-        public int LineNumber { get; private set; }
         public int Offset { get; private set; }
         public int Length { get; private set; }
         public int EndOffset { get { return Offset + Length; } }
@@ -82,7 +79,7 @@ namespace ICSharpCode.AvalonEdit.Document
                 end--;
             if (end > start && text[end - 1] == '\r' && number < starts.Count)
                 end--;
-            return new DocumentLine(number, start, end - start);
+            return new DocumentLine(start, end - start);
         }
 
         public int GetOffset(int line, int column)

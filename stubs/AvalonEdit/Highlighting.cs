@@ -7,7 +7,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting
 {
     public interface IHighlightingDefinition
     {
-        string Name { get; }
     }
 
     public class HighlightingManager
@@ -24,18 +23,12 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
     {
         public static IHighlightingDefinition Load(XmlReader reader, HighlightingManager resolver)
         {
-            XElement definition = XElement.Load(reader);
-            return new XshdDefinition((string)definition.Attribute("name"));
+            XElement.Load(reader);
+            return new XshdDefinition();
         }
 
         private class XshdDefinition : IHighlightingDefinition
         {
-            public XshdDefinition(string name)
-            {
-                Name = name;
-            }
-
-            public string Name { get; private set; }
         }
     }
 }

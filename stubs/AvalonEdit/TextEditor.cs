@@ -37,6 +37,7 @@ namespace ICSharpCode.AvalonEdit
 
             TextView view = TextArea.TextView;
             view.SetBinding(BackgroundProperty, new Binding("Background") { Source = this });
+            view.SetBinding(ForegroundProperty, new Binding("Foreground") { Source = this });
             view.TextChanged += (s, e) => { if (view.Text != Document.Text) Document.Text = view.Text; };
             Document.TextChanged += Document_TextChanged;
 
@@ -151,6 +152,8 @@ namespace ICSharpCode.AvalonEdit.Rendering
         {
             AcceptsReturn = true;
             AcceptsTab = true;
+            // A selection made from elsewhere, such as the error list, shows without the focus.
+            IsInactiveSelectionHighlightEnabled = true;
             FontFamily = new FontFamily("Consolas");
             HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto;

@@ -1,8 +1,8 @@
 // Stand-in for the Direct3D fx_2_0 effect compiler behind SharpDX.Direct3D9 and SlimDX, which no
 // served package offers here. It expands #include "name" through the caller's include handler and
 // reports, in the compiler's message form, unbalanced braces and parentheses (X3000), includes that
-// can't be opened (X1507) and compile targets whose function is defined nowhere (X3004). It checks
-// nothing else; the "compiled code" is the expanded source.
+// can't be opened or that include themselves (X1507) and compile targets whose function is defined
+// nowhere (X3004). It checks nothing else; the "compiled code" is the expanded source.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,7 +27,7 @@ namespace FxCompiler
         {
             List<KeyValuePair<string, string>> files = new List<KeyValuePair<string, string>>();
             StringBuilder messages = new StringBuilder();
-            string code = Expand("memory", source, null, open, close, files, messages);
+            string code = Expand("memory", source, null, open, close, files, messages, new Stack<string>());
 
             // Comments and strings are blanked, keeping the line breaks, so that positions hold.
             var cleaned = files.Select(f => new KeyValuePair<string, string>(f.Key, commentOrString.Replace(f.Value, m => Regex.Replace(m.Value, "[^\n]", " ")))).ToList();
@@ -44,12 +44,22 @@ namespace FxCompiler
             return errors.Length == 0 ? code : null;
         }
 
-        private static string Expand(string fileName, string text, Stream parent, Func<string, Stream, Stream> open, Action<Stream> close, List<KeyValuePair<string, string>> files, StringBuilder messages)
+        /// <summary>
+        /// The names in expanding are the files whose expansion is under way; one of them included
+        /// again is reported rather than followed.
+        /// </summary>
+        private static string Expand(string fileName, string text, Stream parent, Func<string, Stream, Stream> open, Action<Stream> close, List<KeyValuePair<string, string>> files, StringBuilder messages, Stack<string> expanding)
         {
             files.Add(new KeyValuePair<string, string>(fileName, text));
-            return include.Replace(text, m =>
+            expanding.Push(fileName);
+            string expanded = include.Replace(text, m =>
             {
                 string name = m.Groups["name"].Value;
+                if (expanding.Contains(name, StringComparer.OrdinalIgnoreCase))
+                {
+                    Report(messages, fileName, text, m.Groups["name"].Index, 1507, "recursive #include of '" + name + "'");
+                    return string.Empty;
+                }
                 Stream stream;
                 try
                 {
@@ -67,13 +77,15 @@ namespace FxCompiler
                 try
                 {
                     string included = new StreamReader(stream).ReadToEnd();
-                    return Expand(name, included, stream, open, close, files, messages);
+                    return Expand(name, included, stream, open, close, files, messages, expanding);
                 }
                 finally
                 {
                     close(stream);
                 }
             });
+            expanding.Pop();
+            return expanded;
         }
 
         private static void CheckBalance(string fileName, string text, StringBuilder messages)

@@ -7,20 +7,15 @@ using System.IO;
 namespace SharpDX.Direct3D9
 {
     [Flags]
-    public enum ShaderFlags { None = 0, Debug = 1, SkipOptimization = 4 }
+    public enum ShaderFlags { Debug = 1, SkipOptimization = 4 }
 
-    public enum IncludeType { Local, System }
+    public enum IncludeType { Local }
 
     public struct Macro
     {
         public Macro(string name, string definition)
         {
-            Name = name;
-            Definition = definition;
         }
-
-        public string Name;
-        public string Definition;
     }
 
     public interface Include : ICallbackable
@@ -63,7 +58,8 @@ namespace SharpDX.Direct3D9
                 (name, parent) => include.Open(IncludeType.Local, name, parent), stream => include.Close(stream), out errors);
             if (code == null)
                 throw new CompilationException(ResultCode.InvalidData, errors);
-            return new ShaderBytecode(System.Text.Encoding.UTF8.GetBytes(code));
+            // Ended by a NUL, as a string buffer is, so that even empty code has a byte to copy.
+            return new ShaderBytecode(System.Text.Encoding.UTF8.GetBytes(code + "\0"));
         }
     }
 }

@@ -16,23 +16,18 @@ namespace SlimDX
 namespace SlimDX.D3DCompiler
 {
     [Flags]
-    public enum ShaderFlags { None = 0, Debug = 1, SkipOptimization = 4 }
+    public enum ShaderFlags { Debug = 1, SkipOptimization = 4 }
 
     [Flags]
     public enum EffectFlags { None = 0 }
 
-    public enum IncludeType { Local, System }
+    public enum IncludeType { Local }
 
     public struct ShaderMacro
     {
         public ShaderMacro(string name, string value)
         {
-            Name = name;
-            Value = value;
         }
-
-        public string Name;
-        public string Value;
     }
 
     public interface Include

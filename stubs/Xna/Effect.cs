@@ -11,9 +11,9 @@ namespace Microsoft.Xna.Framework.Graphics
 {
     public enum CompilerOptions { None }
 
-    public enum EffectParameterClass { Scalar, Vector, MatrixRows, MatrixColumns, Object, Struct }
+    public enum EffectParameterClass { Scalar, Vector, MatrixRows, MatrixColumns, Struct }
 
-    public enum EffectParameterType { Void, Bool, Int32, Single, String, Texture, Texture1D, Texture2D, Texture3D, TextureCube, Sampler, Sampler1D, Sampler2D, Sampler3D, SamplerCube }
+    public enum EffectParameterType { Void, Bool, Int32, Single, String }
 
     public class EffectPool
     {
@@ -154,11 +154,8 @@ namespace Microsoft.Xna.Framework.Graphics
                 ParameterType = scalar.StartsWith("bool") ? EffectParameterType.Bool : scalar.StartsWith("int") || scalar.StartsWith("uint") ? EffectParameterType.Int32 : EffectParameterType.Single;
                 ParameterClass = m.Groups["rows"].Success ? EffectParameterClass.MatrixRows : m.Groups["columns"].Success || m.Groups["vector"].Success ? EffectParameterClass.Vector : EffectParameterClass.Scalar;
             }
-            else if (Enum.TryParse(type, true, out parameterType) && parameterType >= EffectParameterType.String)
-            {
+            else if (Enum.TryParse(type, true, out parameterType) && parameterType == EffectParameterType.String)
                 ParameterType = parameterType;
-                ParameterClass = EffectParameterClass.Object;
-            }
             else
                 ParameterClass = EffectParameterClass.Struct;
         }

@@ -2,6 +2,9 @@
 // the states, textures and buffers that the project sets, draws nothing, and presents by filling
 // the target window with the clear colour. It is not a renderer.
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace Microsoft.Xna.Framework.Graphics
@@ -10,13 +13,13 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public enum TextureAddressMode { Wrap = 1, Mirror = 2, Clamp = 3, Border = 4, MirrorOnce = 5 }
 
-    public enum SwapEffect { Discard, Copy }
+    public enum SwapEffect { Copy }
 
-    public enum DepthFormat { Unknown, Depth24Stencil8 }
+    public enum DepthFormat { Depth24Stencil8 }
 
-    public enum BufferUsage { None, WriteOnly }
+    public enum BufferUsage { WriteOnly }
 
-    public enum IndexElementSize { SixteenBits, ThirtyTwoBits }
+    public enum IndexElementSize { SixteenBits }
 
     public enum PrimitiveType { TriangleList }
 
@@ -123,7 +126,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public Texture this[int index]
         {
-            get { return textures[index]; }
             set { textures[index] = value; }
         }
     }
@@ -220,8 +222,47 @@ namespace Microsoft.Xna.Framework.Graphics
         public int Height { get; private set; }
         public int LevelCount { get; private set; }
 
+        private static readonly Regex radianceSize = new Regex(@"^[-+](?<first>[XY])\s+(?<a>\d+)\s+[-+][XY]\s+(?<b>\d+)");
+
+        /// <summary>
+        /// Reads the image's size: from the header for the formats that System.Drawing can't read,
+        /// and through System.Drawing for the others.
+        /// </summary>
         public static Texture2D FromFile(GraphicsDevice graphicsDevice, string filename)
         {
+            string extension = Path.GetExtension(filename).ToLowerInvariant();
+            if (extension == ".dds" || extension == ".tga")
+                using (BinaryReader reader = new BinaryReader(File.OpenRead(filename)))
+                {
+                    // DDS: the height, then the width, as 32-bit values at 12. TGA: the width, then
+                    // the height, as 16-bit values at 12.
+                    reader.BaseStream.Position = 12;
+                    if (extension == ".tga")
+                        return new Texture2D(reader.ReadUInt16(), reader.ReadUInt16());
+                    int height = reader.ReadInt32();
+                    return new Texture2D(reader.ReadInt32(), height);
+                }
+            if (extension == ".hdr" || extension == ".pfm" || extension == ".ppm")
+                using (StreamReader reader = new StreamReader(filename, System.Text.Encoding.ASCII))
+                {
+                    // Radiance HDR: header lines, then "-Y height +X width" (or X first). PFM and
+                    // PPM: the magic, the width and the height, apart by white space, with #
+                    // comments.
+                    List<string> tokens = new List<string>();
+                    for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
+                    {
+                        Match size = radianceSize.Match(line);
+                        if (extension == ".hdr" && size.Success)
+                            return size.Groups["first"].Value == "X"
+                                ? new Texture2D(int.Parse(size.Groups["a"].Value), int.Parse(size.Groups["b"].Value))
+                                : new Texture2D(int.Parse(size.Groups["b"].Value), int.Parse(size.Groups["a"].Value));
+                        if (extension != ".hdr")
+                            tokens.AddRange(line.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
+                        if (tokens.Count >= 3)
+                            return new Texture2D(int.Parse(tokens[1]), int.Parse(tokens[2]));
+                    }
+                    throw new InvalidDataException("No image size in " + filename);
+                }
             using (System.Drawing.Image image = System.Drawing.Image.FromFile(filename))
                 return new Texture2D(image.Width, image.Height);
         }
@@ -265,13 +306,8 @@ namespace Microsoft.Xna.Framework.Graphics
         public static readonly VertexElement[] VertexElements = new VertexElement[2];
         public const int SizeInBytes = 20;
 
-        public Vector3 Position;
-        public Vector2 TextureCoordinate;
-
         public VertexPositionTexture(Vector3 position, Vector2 textureCoordinate)
         {
-            Position = position;
-            TextureCoordinate = textureCoordinate;
         }
     }
 }
