@@ -251,13 +251,16 @@ namespace Microsoft.Xna.Framework.Graphics
                     List<string> tokens = new List<string>();
                     for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
                     {
-                        Match size = radianceSize.Match(line);
-                        if (extension == ".hdr" && size.Success)
-                            return size.Groups["first"].Value == "X"
-                                ? new Texture2D(int.Parse(size.Groups["a"].Value), int.Parse(size.Groups["b"].Value))
-                                : new Texture2D(int.Parse(size.Groups["b"].Value), int.Parse(size.Groups["a"].Value));
-                        if (extension != ".hdr")
-                            tokens.AddRange(line.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
+                        if (extension == ".hdr")
+                        {
+                            Match size = radianceSize.Match(line);
+                            if (size.Success)
+                                return size.Groups["first"].Value == "X"
+                                    ? new Texture2D(int.Parse(size.Groups["a"].Value), int.Parse(size.Groups["b"].Value))
+                                    : new Texture2D(int.Parse(size.Groups["b"].Value), int.Parse(size.Groups["a"].Value));
+                            continue;
+                        }
+                        tokens.AddRange(line.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
                         if (tokens.Count >= 3)
                             return new Texture2D(int.Parse(tokens[1]), int.Parse(tokens[2]));
                     }
