@@ -58,6 +58,9 @@ namespace Architect.Tests
             string source = "#include \"shade.fxh\"\ntechnique T { pass P { PixelShader = compile ps_2_0 Shade(); } }\n";
 
             Assert.Contains("return 1;", Encoding.UTF8.GetString(Compile(source, root)));
+            // An include that another program holds open for reading is still read.
+            using (File.Open(Path.Combine(root, "shade.fxh"), FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.Contains("return 1;", Encoding.UTF8.GetString(Compile(source, root)));
 
             InvalidEffectException error = Assert.Throws<InvalidEffectException>(() => Compile(source, Path.Combine(root, "none")));
             Assert.Equal("1,11", error.LineAndColumn);
@@ -95,6 +98,8 @@ technique Second { pass P0 { PixelShader = compile ps_2_0 Shade(); } }
                     manager.EffectCode = code;
                     manager.ActiveTechniqueName = "Second";
                     manager.LoadTexture(image, 0);
+                    // A file that can't be loaded stops no frame.
+                    manager.LoadTexture(image + ".missing.png", 2);
                     SamplerStateBlock block = manager.GetSamplerStatePS(1);
                     block.MinFilter = TextureFilter.Anisotropic;
                     manager.SetSamplerStatePS(block, 1);
@@ -114,7 +119,8 @@ technique Second { pass P0 { PixelShader = compile ps_2_0 Shade(); } }
         [Fact]
         public void TweakerFindsScalarDeclarationsWithTheirValues()
         {
-            string source = "int Count = 5;\nfloat Gain = 0.5f;\nbool Enabled = true;\nfloat2 Offset = 0;\n";
+            // A statement such as "return Gain;" declares nothing.
+            string source = "int Count = 5;\nfloat Gain = 0.5f;\nbool Enabled = true;\nfloat2 Offset = 0;\nfloat4 Shade() : COLOR0 { return Gain; }\n";
             List<Match> matches = Effect_Architect.RegexHelper.GetVariables(source).Cast<Match>().ToList();
 
             Assert.Equal(new[] { "int", "float", "bool", "float" }, matches.Select(m => m.Groups["Type"].Value));

@@ -25,7 +25,7 @@ namespace Effect_Architect
 			Width = 1024,
 			Height = 768,
 			MinDepth = 0.01f,
-			MaxDepth = 1000.0f
+			MaxDepth = 1.0f
 		};
 
 		public Window1 EditorWindow;
@@ -271,7 +271,7 @@ namespace Effect_Architect
 
 			// Resets are held back during an interactive resize and run once in
 			// TargetForm_ResizeEnd, so dragging a border does not recreate the device on every
-			// step.
+			// step. Until then frames are skipped, as the viewport may not fit the old buffer.
 			if (resetGraphicDevice && !resizingTargetForm)
 			{
 				// Update game graphics settings and create/reset graphics service.
@@ -279,7 +279,7 @@ namespace Effect_Architect
 				resetGraphicDevice = false;
 			}
 
-			if (base.BeginDraw())
+			if (!resetGraphicDevice && base.BeginDraw())
 			{
 				GraphicsDevice.Viewport = Viewport;
 				// Clear scene.
@@ -308,12 +308,12 @@ namespace Effect_Architect
 			}
 			else if (targetForm != null && drawingOnTargetForm)
 			{
-				// This uses the form's outer Width and Height, not its ClientSize as BeginDraw
-				// does.
+				// The client-sized top-left part of the back buffer, as BeginDraw sizes the
+				// viewport.
 				var viewport = new Rectangle
 				{
-					Width = targetForm.Width,
-					Height = targetForm.Height,
+					Width = targetForm.ClientSize.Width,
+					Height = targetForm.ClientSize.Height,
 				};
 
 				// Present a graphics device for draw on specified client control.
@@ -334,6 +334,8 @@ namespace Effect_Architect
 				targetForm.Activated += TargetForm_Activated;
 				targetForm.Deactivate += TargetForm_Deactivate;
 				targetForm.FormClosing += TargetForm_FormClosing;
+				// The game window stays hidden behind a new target too, as GameForm_Shown hides it.
+				gameForm.Hide();
 				try
 				{
 					// Aligns the game window and sizes the buffer at once instead of waiting for

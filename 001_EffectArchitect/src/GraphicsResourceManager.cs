@@ -217,20 +217,28 @@ namespace Effect_Architect
             {
                 if (m_effectCode != null)
                 {
-                    // Compiled before the old effect is disposed, so if compilation throws, the
-                    // previous effect stays in use and the code stays queued.
-                    Effect effect = new Effect(GraphicsDevice, m_effectCode, CompilerOptions.None, null);
-
-                    if (m_effect != null)
+                    // Compiled before the old effect is disposed, so if the device rejects the
+                    // code, the previous effect stays in use and the code is dropped.
+                    Effect effect = null;
+                    try
                     {
-                        m_effect.Dispose();
-                        m_effect = null;
+                        effect = new Effect(GraphicsDevice, m_effectCode, CompilerOptions.None, null);
                     }
-
-                    m_effect = effect;
+                    catch { }
                     m_effectCode = null;
 
-                    EffectCreated(m_effect);
+                    if (effect != null)
+                    {
+                        if (m_effect != null)
+                        {
+                            m_effect.Dispose();
+                            m_effect = null;
+                        }
+
+                        m_effect = effect;
+
+                        EffectCreated(m_effect);
+                    }
                 }
             }
 
@@ -251,9 +259,14 @@ namespace Effect_Architect
                                 m_textures[i] = null;
                             }
 
-                            m_textures[i] = Texture2D.FromFile(GraphicsDevice, m_textureToLoad[i]);
-                            m_textures[i].Name = m_textureToLoad[i];
-                            // The counter drops only for slots that were actually loaded, so loads
+                            // A file that can't be loaded leaves the slot empty.
+                            try
+                            {
+                                m_textures[i] = Texture2D.FromFile(GraphicsDevice, m_textureToLoad[i]);
+                                m_textures[i].Name = m_textureToLoad[i];
+                            }
+                            catch { }
+                            // The counter drops only for slots that held a request, so loads
                             // queued by LoadTexture during this loop are not lost.
                             --m_pendingTextureLoads;
                         }

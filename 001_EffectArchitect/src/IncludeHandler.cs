@@ -30,9 +30,9 @@ namespace Effect_Architect
         public Stream Open(IncludeType type, string fileName, Stream parentStream)
         {
             if (!string.IsNullOrEmpty(directory))
-                return new FileStream(Path.Combine(directory, fileName), FileMode.Open);
+                return new FileStream(Path.Combine(directory, fileName), FileMode.Open, FileAccess.Read);
 
-            return new FileStream(fileName, FileMode.Open);
+            return new FileStream(fileName, FileMode.Open, FileAccess.Read);
         }
 
         public IDisposable Shadow

@@ -22,7 +22,7 @@ namespace Effect_Architect
 		# vector type
 		(?:vector<\s*(?<Type>bool|u?int|half|float)\s*,\s*(?<Columns>[1-4])\s*>)|
 		# matrix type
-		(?:matrix<\s*(?<Type>bool|u?int|half|float)\s*,\s*(?<Columns>[1-4])\s*,\s*(?<Rows>[1-4])\s*>)|
+		(?:matrix<\s*(?<Type>bool|u?int|half|float)\s*,\s*(?<Columns>[1-4])\s*,\s*(?<Rows>[1-4])\s*>)
 	)\s+
 	# (required) name
 	(?<Name>[A-Za-z_][A-Za-z0-9_]*)\s*

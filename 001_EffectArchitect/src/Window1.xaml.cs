@@ -10,6 +10,7 @@ using System.Windows.Shapes;
 using System.Windows.Forms;
 using System.Windows.Threading;
 using System.Threading;
+using System.Globalization;
 
 #region AvalonEdit References
 using ICSharpCode.AvalonEdit;
@@ -148,8 +149,10 @@ namespace Effect_Architect
             formHost.Child = renderControl;
 
             // The fields game and graphicsManager are assigned on this thread, so they can still
-            // be null when the UI thread first runs code that uses them.
+            // be null when the UI thread first runs code that uses them. As a background thread it
+            // ends with the program, even when the window closes before game is assigned.
             gameThread = new Thread(this.Proc_GameThread);
+            gameThread.IsBackground = true;
             gameThread.SetApartmentState(ApartmentState.STA);
             // The game loop runs on its own STA thread so that Game.Run does not block the WPF
             // dispatcher. Everything it touches in this window must be marshalled back through
@@ -167,6 +170,8 @@ namespace Effect_Architect
             // work back to the dispatcher.
             graphicsManager.EffectCreated += OnEffectCreated;
             game.Components.Add(graphicsManager);
+            // Compiles that ran before graphicsManager was assigned handed over no code.
+            this.Dispatcher.BeginInvoke((Action)CompileEffect);
 
             game.GraphicsDeviceManager.DeviceCreated += GraphicsDeviceManager_DeviceCreated;
 
@@ -373,7 +378,7 @@ namespace Effect_Architect
 
             float valueFloat;
             if ((typeLowerTrim == "float" || typeLowerTrim == "half") 
-                && (float.TryParse(value.Value, out valueFloat) || float.TryParse(value.Value.TrimEnd('f', 'F'), out valueFloat)))
+                && (float.TryParse(value.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out valueFloat) || float.TryParse(value.Value.TrimEnd('f', 'F'), NumberStyles.Float, CultureInfo.InvariantCulture, out valueFloat)))
             {
                 // With floatTweakRange 0.25, the value 1.0 gives a range of 0.875 to 1.125. Ticks
                 // are spaced 0.025 apart but are not snapped to.
@@ -445,8 +450,8 @@ namespace Effect_Architect
                     case "float":
                     case "half":
                         // Rounded to 7 decimal places so the text written back has a bounded
-                        // length.
-                        str = Math.Round(tweakSlider.Value, 7).ToString();
+                        // length, and written with a '.' as HLSL reads it.
+                        str = Math.Round(tweakSlider.Value, 7).ToString(CultureInfo.InvariantCulture);
                         this.textEditor.Dispatcher.BeginInvoke((Action<int, int, string>)TweakTextReplacement, tweakIndex, tweakLength, str);
                         tweakLength = str.Length;
                         break;
@@ -597,10 +602,12 @@ namespace Effect_Architect
                 shaderCompileSuccess = true;
 
                 // Copies the compiled bytecode out of the compiler's buffer. Setting EffectCode
-                // hands the code to the graphics manager, which creates the effect.
+                // hands the code to the graphics manager, which creates the effect; until the game
+                // thread has made it, the compile it queues then hands the code over.
                 byte[] code = new byte[(int)bData.BufferSize];
                 bData.Data.Read(code, 0, code.Length);
-                graphicsManager.EffectCode = code;
+                if (graphicsManager != null)
+                    graphicsManager.EffectCode = code;
 
                 // A successful compile that still logged entries marks the panel yellow. A failure
                 // marks it red, and a clean compile resets the background to null.

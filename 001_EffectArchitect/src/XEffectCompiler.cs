@@ -40,7 +40,7 @@ namespace Effect_Architect
                 {
                     effectCompiledNew = CompileEffect(effectCode, fxProfile, shaderFlags, macros, include, logger);
                 }
-                catch (CompilationException)
+                catch (InvalidEffectException)
                 {
                     logger.ClearLog();
                     // Try compiling again, but with flags this time.
@@ -91,8 +91,9 @@ namespace Effect_Architect
                     break;
                 }
 
-                int parenPos = errorLines[i].IndexOf('(');
-                int endParenPos = errorLines[i].IndexOf(')');
+                // The location is the last '(' before the first "):", so a path may hold parentheses.
+                int endParenPos = errorLines[i].IndexOf("):");
+                int parenPos = endParenPos == -1 ? -1 : errorLines[i].LastIndexOf('(', endParenPos);
                 if (parenPos == -1 || endParenPos == -1)
                 {
                     // Don't know what this is.  Don't process it?
@@ -127,10 +128,11 @@ namespace Effect_Architect
                     {
                         // Messages from the effect compiler itself refer back to the first
                         // diagnostic. The text from its 'X' up to the next ';' is reported
-                        // instead.
+                        // instead, when the first line has both.
                         messagePos = errorLines[0].IndexOf('X');
-                        int endPos = errorLines[0].IndexOf(';', messagePos);
-                        message = errorLines[0].Substring(messagePos, endPos - messagePos);
+                        int endPos = messagePos == -1 ? -1 : errorLines[0].IndexOf(';', messagePos);
+                        if (endPos != -1)
+                            message = errorLines[0].Substring(messagePos, endPos - messagePos);
                     }
                     // This error may not be the first one in the file so that's why we search for it.
                     throw new InvalidEffectException(fileName, lineAndColumn, message);
