@@ -44,6 +44,8 @@ namespace Architect.Tests
                     case 0:
                         manager.EffectCode = code;
                         manager.ActiveTechniqueName = "Second";
+                        // A file that can't be loaded stops no frame.
+                        manager.LoadTexture(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".png"), 0);
                         return true;
                     case 1:
                         Assert.Equal(new[] { "Default", "Second" }, effect.Techniques.Select(t => t.Name));

@@ -196,22 +196,30 @@ namespace FxArchitect.Xna_3_1
             }
 
             // Code handed over through EffectCode is compiled here, on the drawing thread. It is
-            // cleared afterwards so each assignment builds one effect. The previous effect is
-            // disposed only once the new one exists.
+            // cleared afterwards, even when the device rejects it, so each assignment builds at
+            // most one effect. The previous effect is disposed only once the new one exists.
             lock (m_effectLock)
             {
                 if (m_effectCode != null)
                 {
-                    Effect effect = new Effect(GraphicsDevice, m_effectCode, CompilerOptions.None, null);
-                    if (m_effect != null)
+                    Effect effect = null;
+                    try
                     {
-                        m_effect.Dispose();
-                        m_effect = null;
+                        effect = new Effect(GraphicsDevice, m_effectCode, CompilerOptions.None, null);
                     }
-                    m_effect = effect;
+                    catch { }
                     m_effectCode = null;
-                    // Handlers get the new effect before it is first drawn.
-                    EffectCreated(m_effect);
+                    if (effect != null)
+                    {
+                        if (m_effect != null)
+                        {
+                            m_effect.Dispose();
+                            m_effect = null;
+                        }
+                        m_effect = effect;
+                        // Handlers get the new effect before it is first drawn.
+                        EffectCreated(m_effect);
+                    }
                 }
             }
 
@@ -232,9 +240,14 @@ namespace FxArchitect.Xna_3_1
                                 m_textures[i] = null;
                             }
 
-                            m_textures[i] = Texture2D.FromFile(GraphicsDevice, m_textureToLoad[i]);
-                            // The file path is kept as the texture's name.
-                            m_textures[i].Name = m_textureToLoad[i];
+                            // A file that can't be loaded leaves the slot empty. The file path is
+                            // kept as the texture's name.
+                            try
+                            {
+                                m_textures[i] = Texture2D.FromFile(GraphicsDevice, m_textureToLoad[i]);
+                                m_textures[i].Name = m_textureToLoad[i];
+                            }
+                            catch { }
                             --m_pendingTextureLoads;
                         }
 
