@@ -27,7 +27,7 @@ namespace FxArchitect
 
         protected override void OnClosed(EventArgs e)
         {
-            // The game loop runs on a foreground thread; stopping it lets the program end.
+            // Stops the game loop with the window.
             if (renderSurface.Game != null)
                 renderSurface.Game.Exit();
 

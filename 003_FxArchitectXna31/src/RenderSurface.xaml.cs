@@ -29,6 +29,8 @@ namespace FxArchitect.Xna_3_1
                 this.renderControl = new System.Windows.Forms.Control { Dock = System.Windows.Forms.DockStyle.Fill };
                 this.controlHost.Child = renderControl;
                 this.gameThread = new System.Threading.Thread(Proc_GameThread);
+                // A background thread ends with the program once the host window has closed.
+                this.gameThread.IsBackground = true;
                 // The game creates its window and device on this thread, which needs a
                 // single-threaded apartment.
                 this.gameThread.SetApartmentState(System.Threading.ApartmentState.STA);

@@ -25,7 +25,7 @@ namespace FxArchitect.Xna_3_1
         /// <summary>
         /// Starting size of the back buffer; BeginDraw resizes it to the target's client area.
         /// </summary>
-        Viewport viewport = new Viewport { X = 0, Y = 0, Width = 1024, Height = 768, MinDepth = 0.01f, MaxDepth = 1000f };
+        Viewport viewport = new Viewport { X = 0, Y = 0, Width = 1024, Height = 768, MinDepth = 0.01f, MaxDepth = 1f };
         Color clearColor = Color.Black;
 
         public GraphicsDeviceManager GraphicsDeviceManager { get { return graphics; } }
@@ -136,6 +136,8 @@ namespace FxArchitect.Xna_3_1
                 targetForm.Activated += TargetForm_Activated;
                 targetForm.Deactivate += TargetForm_Deactivate;
                 targetForm.FormClosing += TargetForm_FormClosing;
+                // A new target hides the game window again, as GameForm_Shown does.
+                gameForm.Hide();
 
                 // Sync current properties to XNA game
                 try
@@ -267,13 +269,14 @@ namespace FxArchitect.Xna_3_1
                 graphics.PreferredBackBufferHeight = viewport.Height;
                 resetGraphicDevice = true;
             }
-            // While the form is being dragged the reset waits for ResizeEnd.
+            // While the form is being dragged the reset waits for ResizeEnd, and frames are skipped
+            // until then, as the viewport may not fit the old buffer.
             if (resetGraphicDevice && !resizingTargetForm)
             {
                 graphics.ApplyChanges();
                 resetGraphicDevice = false;
             }
-            var ret = base.BeginDraw();
+            var ret = !resetGraphicDevice && base.BeginDraw();
             if (ret)
             {
                 // Mouse coordinates are read relative to the surface the frame is shown on.
@@ -294,7 +297,7 @@ namespace FxArchitect.Xna_3_1
             }
             else if (targetForm != null && drawingOnTargetForm)
             {
-                var rect = new Microsoft.Xna.Framework.Rectangle { Width = targetForm.Width, Height = targetForm.Height };
+                var rect = new Microsoft.Xna.Framework.Rectangle { Width = targetForm.ClientSize.Width, Height = targetForm.ClientSize.Height };
                 GraphicsDevice.Present(rect, null, targetForm.Handle);
             }
             else base.EndDraw();
