@@ -17,7 +17,7 @@ using Xunit;
 namespace Architect.Tests
 {
     /// <summary>
-    /// The 001 program's jobs, through the classes that Window1 joins.
+    /// Effect Architect, through the classes that Window1 joins.
     /// </summary>
     public class EffectArchitectTests
     {

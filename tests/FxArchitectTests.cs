@@ -13,8 +13,8 @@ using Xunit;
 namespace Architect.Tests
 {
     /// <summary>
-    /// The 002 program's jobs and its 003 preview surface, through the classes that FxInfo and
-    /// RenderSurface join.
+    /// FxArchitect and its FxArchitect.Xna_3_1 preview surface, through the classes that FxInfo
+    /// and RenderSurface join.
     /// </summary>
     public class FxArchitectTests
     {
