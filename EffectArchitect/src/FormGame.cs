@@ -111,12 +111,9 @@ namespace Effect_Architect
 				{
 					try
 					{
-						try
-						{
-							targetForm.Invalidate(false);
-						}
-						catch { }
+						targetForm.Invalidate(false);
 					}
+					catch { }
 					finally
 					{
 						drawingOnTargetForm = value;
