@@ -21,7 +21,7 @@ namespace Effect_Architect
         {
             // -1 reports that no error offset is known, so the regex result is always accepted.
             firstErrorOffset = -1;
-            return CreateNewFoldings((ITextSource)document);
+            return CreateNewFoldings(document);
         }
 
         public IEnumerable<NewFolding> CreateNewFoldings(ITextSource document)

@@ -68,7 +68,7 @@ namespace Effect_Architect
 			{
 				// Assigning the same value leaves the bit as it was, so a property set to its
 				// current value is not counted as a change.
-				this.changeMask |= (uint)((this.addressU != value) ? SamplerStateBlock.MaskAddressU : 0);
+				this.changeMask |= (this.addressU != value) ? SamplerStateBlock.MaskAddressU : 0;
 				this.addressU = value;
 			}
 		}
@@ -83,7 +83,7 @@ namespace Effect_Architect
 
 			set
 			{
-				this.changeMask |= (uint)((this.addressV != value) ? SamplerStateBlock.MaskAddressV : 0);
+				this.changeMask |= (this.addressV != value) ? SamplerStateBlock.MaskAddressV : 0;
 				this.addressV = value;
 			}
 		}
@@ -98,7 +98,7 @@ namespace Effect_Architect
 
 			set
 			{
-				this.changeMask |= (uint)((this.addressW != value) ? SamplerStateBlock.MaskAddressW : 0);
+				this.changeMask |= (this.addressW != value) ? SamplerStateBlock.MaskAddressW : 0;
 				this.addressW = value;
 			}
 		}
@@ -113,7 +113,7 @@ namespace Effect_Architect
 
 			set
 			{
-				this.changeMask |= (uint)((this.magFilter != value) ? SamplerStateBlock.MaskMagFilter : 0);
+				this.changeMask |= (this.magFilter != value) ? SamplerStateBlock.MaskMagFilter : 0;
 				this.magFilter = value;
 			}
 		}
@@ -128,7 +128,7 @@ namespace Effect_Architect
 
 			set
 			{
-				this.changeMask |= (uint)((this.minFilter != value) ? SamplerStateBlock.MaskMinFilter : 0);
+				this.changeMask |= (this.minFilter != value) ? SamplerStateBlock.MaskMinFilter : 0;
 				this.minFilter = value;
 			}
 		}
@@ -143,7 +143,7 @@ namespace Effect_Architect
 
 			set
 			{
-				this.changeMask |= (uint)((this.mipFilter != value) ? SamplerStateBlock.MaskMipFilter : 0);
+				this.changeMask |= (this.mipFilter != value) ? SamplerStateBlock.MaskMipFilter : 0;
 				this.mipFilter = value;
 			}
 		}
@@ -158,7 +158,7 @@ namespace Effect_Architect
 
 			set
 			{
-				this.changeMask |= (uint)((this.borderColor != value) ? SamplerStateBlock.MaskBorderColor : 0);
+				this.changeMask |= (this.borderColor != value) ? SamplerStateBlock.MaskBorderColor : 0;
 				this.borderColor = value;
 			}
 		}
@@ -173,7 +173,7 @@ namespace Effect_Architect
 
 			set
 			{
-				this.changeMask |= (uint)((this.maxAnisotropy != value) ? SamplerStateBlock.MaskMaxAnisotropy : 0);
+				this.changeMask |= (this.maxAnisotropy != value) ? SamplerStateBlock.MaskMaxAnisotropy : 0;
 				this.maxAnisotropy = value;
 			}
 		}
@@ -188,7 +188,7 @@ namespace Effect_Architect
 
 			set
 			{
-				this.changeMask |= (uint)((this.maxMipLevel != value) ? SamplerStateBlock.MaskMaxMipLevel : 0);
+				this.changeMask |= (this.maxMipLevel != value) ? SamplerStateBlock.MaskMaxMipLevel : 0;
 				this.maxMipLevel = value;
 			}
 		}
@@ -203,7 +203,7 @@ namespace Effect_Architect
 
 			set
 			{
-				this.changeMask |= (uint)((this.mipMapLevelOfDetailBias != value) ? SamplerStateBlock.MaskMipMapLevelOfDetailBias : 0);
+				this.changeMask |= (this.mipMapLevelOfDetailBias != value) ? SamplerStateBlock.MaskMipMapLevelOfDetailBias : 0;
 				this.mipMapLevelOfDetailBias = value;
 			}
 		}

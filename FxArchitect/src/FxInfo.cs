@@ -321,9 +321,9 @@ namespace FxArchitect
                 cbAddressW.SelectedIndex = (int)ssb.AddressW - 1;
                 // This undoes the +2 shift applied when a filter is stored. Stored value 6 gives
                 // index 4, and values 0 to 3 map to themselves.
-                cbMagFilter.SelectedIndex = (int)ssb.MagFilter - ((int)ssb.MagFilter > 3 ? 2 : 0);
-                cbMinFilter.SelectedIndex = (int)ssb.MinFilter - ((int)ssb.MinFilter > 3 ? 2 : 0);
-                cbMipFilter.SelectedIndex = (int)ssb.MipFilter - ((int)ssb.MipFilter > 3 ? 2 : 0);
+                cbMagFilter.SelectedIndex = (int)ssb.MagFilter - (ssb.MagFilter > TextureFilter.Anisotropic ? 2 : 0);
+                cbMinFilter.SelectedIndex = (int)ssb.MinFilter - (ssb.MinFilter > TextureFilter.Anisotropic ? 2 : 0);
+                cbMipFilter.SelectedIndex = (int)ssb.MipFilter - (ssb.MipFilter > TextureFilter.Anisotropic ? 2 : 0);
                 Texture2D t = graphicsManager.GetTexturePS(cbSamplerIndex.SelectedIndex);
                 btnTexture.Content = t != null ? t.Name : "None";
             };
@@ -340,9 +340,9 @@ namespace FxArchitect
                     cbAddressU.SelectedIndex = (int)ssb.AddressU - 1;
                     cbAddressV.SelectedIndex = (int)ssb.AddressV - 1;
                     cbAddressW.SelectedIndex = (int)ssb.AddressW - 1;
-                    cbMagFilter.SelectedIndex = (int)ssb.MagFilter - ((int)ssb.MagFilter > 3 ? 2 : 0);
-                    cbMinFilter.SelectedIndex = (int)ssb.MinFilter - ((int)ssb.MinFilter > 3 ? 2 : 0);
-                    cbMipFilter.SelectedIndex = (int)ssb.MipFilter - ((int)ssb.MipFilter > 3 ? 2 : 0);
+                    cbMagFilter.SelectedIndex = (int)ssb.MagFilter - (ssb.MagFilter > TextureFilter.Anisotropic ? 2 : 0);
+                    cbMinFilter.SelectedIndex = (int)ssb.MinFilter - (ssb.MinFilter > TextureFilter.Anisotropic ? 2 : 0);
+                    cbMipFilter.SelectedIndex = (int)ssb.MipFilter - (ssb.MipFilter > TextureFilter.Anisotropic ? 2 : 0);
                 }
             }
 

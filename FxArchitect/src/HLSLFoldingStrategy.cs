@@ -21,7 +21,7 @@ namespace FxArchitect
         {
             // Always -1: this strategy reports no error offset.
             firstErrorOffset = -1;
-            return CreateNewFoldings((ITextSource)document);
+            return CreateNewFoldings(document);
         }
 
         public IEnumerable<NewFolding> CreateNewFoldings(ITextSource document)

@@ -429,7 +429,7 @@ namespace FxArchitect.Xna_3_1
                         else if (sourceEntryParts[1].Equals("AspectRatio", StringComparison.CurrentCultureIgnoreCase))
                             parameter.SetValue(viewport.AspectRatio);
                         else if (sourceEntryParts[1].Equals("TitleSafeArea", StringComparison.CurrentCultureIgnoreCase))
-                            parameter.SetValue(new Vector4((float)viewport.TitleSafeArea.X, (float)viewport.TitleSafeArea.Y, (float)viewport.TitleSafeArea.Width, (float)viewport.TitleSafeArea.Height));
+                            parameter.SetValue(new Vector4(viewport.TitleSafeArea.X, viewport.TitleSafeArea.Y, viewport.TitleSafeArea.Width, viewport.TitleSafeArea.Height));
                         break;
                     }
                     else if (sourceEntryParts[0].StartsWith("Texture", StringComparison.CurrentCultureIgnoreCase) && sourceEntryParts.Length >= 2)

@@ -41,19 +41,19 @@ namespace FxArchitect.Xna_3_1
         /// A bit is only ever added here: setting a property back to its earlier value leaves its
         /// bit set.
         /// </summary>
-        public TextureAddressMode AddressU { get { return addressU; } set { changeMask |= (uint)((addressU != value) ? MaskAddressU : 0); addressU = value; } }
-        public TextureAddressMode AddressV { get { return addressV; } set { changeMask |= (uint)((addressV != value) ? MaskAddressV : 0); addressV = value; } }
-        public TextureAddressMode AddressW { get { return addressW; } set { changeMask |= (uint)((addressW != value) ? MaskAddressW : 0); addressW = value; } }
-        public TextureFilter MagFilter { get { return magFilter; } set { changeMask |= (uint)((magFilter != value) ? MaskMagFilter : 0); magFilter = value; } }
-        public TextureFilter MinFilter { get { return minFilter; } set { changeMask |= (uint)((minFilter != value) ? MaskMinFilter : 0); minFilter = value; } }
-        public TextureFilter MipFilter { get { return mipFilter; } set { changeMask |= (uint)((mipFilter != value) ? MaskMipFilter : 0); mipFilter = value; } }
-        public Color BorderColor { get { return borderColor; } set { changeMask |= (uint)((borderColor != value) ? MaskBorderColor : 0); borderColor = value; } }
-        public int MaxAnisotropy { get { return maxAnisotropy; } set { changeMask |= (uint)((maxAnisotropy != value) ? MaskMaxAnisotropy : 0); maxAnisotropy = value; } }
-        public int MaxMipLevel { get { return maxMipLevel; } set { changeMask |= (uint)((maxMipLevel != value) ? MaskMaxMipLevel : 0); maxMipLevel = value; } }
+        public TextureAddressMode AddressU { get { return addressU; } set { changeMask |= (addressU != value) ? MaskAddressU : 0; addressU = value; } }
+        public TextureAddressMode AddressV { get { return addressV; } set { changeMask |= (addressV != value) ? MaskAddressV : 0; addressV = value; } }
+        public TextureAddressMode AddressW { get { return addressW; } set { changeMask |= (addressW != value) ? MaskAddressW : 0; addressW = value; } }
+        public TextureFilter MagFilter { get { return magFilter; } set { changeMask |= (magFilter != value) ? MaskMagFilter : 0; magFilter = value; } }
+        public TextureFilter MinFilter { get { return minFilter; } set { changeMask |= (minFilter != value) ? MaskMinFilter : 0; minFilter = value; } }
+        public TextureFilter MipFilter { get { return mipFilter; } set { changeMask |= (mipFilter != value) ? MaskMipFilter : 0; mipFilter = value; } }
+        public Color BorderColor { get { return borderColor; } set { changeMask |= (borderColor != value) ? MaskBorderColor : 0; borderColor = value; } }
+        public int MaxAnisotropy { get { return maxAnisotropy; } set { changeMask |= (maxAnisotropy != value) ? MaskMaxAnisotropy : 0; maxAnisotropy = value; } }
+        public int MaxMipLevel { get { return maxMipLevel; } set { changeMask |= (maxMipLevel != value) ? MaskMaxMipLevel : 0; maxMipLevel = value; } }
         /// <summary>
         /// NaN never equals itself, so assigning NaN always marks this property changed.
         /// </summary>
-        public float MipMapLevelOfDetailBias { get { return mipMapLevelOfDetailBias; } set { changeMask |= (uint)((mipMapLevelOfDetailBias != value) ? MaskMipMapLevelOfDetailBias : 0); mipMapLevelOfDetailBias = value; } }
+        public float MipMapLevelOfDetailBias { get { return mipMapLevelOfDetailBias; } set { changeMask |= (mipMapLevelOfDetailBias != value) ? MaskMipMapLevelOfDetailBias : 0; mipMapLevelOfDetailBias = value; } }
 
         /// <summary>
         /// Writes the fields directly rather than through the setters, so reading the device state
