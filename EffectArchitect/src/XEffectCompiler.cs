@@ -62,8 +62,7 @@ namespace Effect_Architect
             {
                 // CompileEffect never returns a failure value. A compile error always surfaces as
                 // InvalidEffectException.
-                var effectCompiled = ShaderBytecode.Compile(effectCode, profile, shaderFlags, macros, include);
-                return effectCompiled;
+                return ShaderBytecode.Compile(effectCode, profile, shaderFlags, macros, include);
             }
             catch (CompilationException e)
             {

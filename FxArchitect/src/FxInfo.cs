@@ -45,7 +45,7 @@ namespace FxArchitect
         private SlimDX.D3DCompiler.ShaderMacro[] preprocessorMacros;
         private List<XEffectErrorOrWarning> errorsAndWarnings;
 
-        private static List<FxInfo> ms_registery = new List<FxInfo>();
+        private static List<FxInfo> ms_registry = new List<FxInfo>();
         private static uint nextAutoNameIndex = 0;
 
         private bool hasChangedSinceLastSave;
@@ -149,7 +149,7 @@ namespace FxArchitect
             hasChangedSinceLastSave = false;
             Content = textEditor;
 
-            ms_registery.Add(this);
+            ms_registry.Add(this);
         }
 
         private void InitializeTextEditor()
@@ -1035,7 +1035,7 @@ namespace FxArchitect
         {
             if (base.Close())
             {
-                ms_registery.Remove(this);
+                ms_registry.Remove(this);
                 if (graphicsManager != null) 
                     graphicsManager.Game.Components.Remove(graphicsManager);
 

@@ -35,10 +35,10 @@ namespace FxArchitect
 
         public static List<Match> FindVariables(string shaderCode)
         {
-            var fa = new List<Match>();
+            var matches = new List<Match>();
             foreach (Match m in rxVariable.Matches(shaderCode))
-                fa.Add(m);
-            return fa;
+                matches.Add(m);
+            return matches;
         }
     }
 }
