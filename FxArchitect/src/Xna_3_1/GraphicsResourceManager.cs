@@ -92,7 +92,7 @@ namespace FxArchitect.Xna_3_1
             // defaults.
             if (m_psSamplerStates == null || m_psSamplerStates.Length != maxPS)
             {
-                int prevMinSamplerCount = 0;
+                int prevSamplerCount = 0;
                 if (m_psSamplerStates == null)
                 {
                     m_psSamplerStates = new SamplerStateBlock[maxPS];
@@ -103,17 +103,17 @@ namespace FxArchitect.Xna_3_1
                 {
                     // The old length marks where the new slots start. If the limit shrank, maxPS
                     // is not larger than this value and the default loop is skipped.
-                    prevMinSamplerCount = m_textureToLoad.Length;
+                    prevSamplerCount = m_textureToLoad.Length;
                     Array.Resize(ref m_psSamplerStates, maxPS);
                     Array.Resize(ref m_textureToLoad, maxPS);
                     Array.Resize(ref m_textures, maxPS);
                 }
 
-                if (maxPS > prevMinSamplerCount)
+                if (maxPS > prevSamplerCount)
                 {
                     // New slots default to clamped addressing on all three axes and linear
                     // filtering.
-                    for (int i = prevMinSamplerCount; i < m_psSamplerStates.Length; ++i)
+                    for (int i = prevSamplerCount; i < m_psSamplerStates.Length; ++i)
                     {
                         m_psSamplerStates[i].AddressU = TextureAddressMode.Clamp;
                         m_psSamplerStates[i].AddressV = TextureAddressMode.Clamp;
